@@ -25,23 +25,25 @@ public static class VideoServer
         listener.Start();
         new Thread(() =>
         {
-            while (listener.IsListening)
+            while (Answer(listener, records))
             {
-                try
-                {
-                    Answer(listener.GetContext(), records);
-                }
-                catch (Exception) when (!listener.IsListening)
-                {
-                    // Stopped
-                }
             }
         }) { IsBackground = true }.Start();
         return listener;
     }
 
-    private static void Answer(HttpListenerContext context, JsonArray records)
+    /// Answers the next request; false once the listener is stopped.
+    private static bool Answer(HttpListener listener, JsonArray records)
     {
+        HttpListenerContext context;
+        try
+        {
+            context = listener.GetContext();
+        }
+        catch (Exception)
+        {
+            return false;
+        }
         HttpListenerRequest request = context.Request;
         string body = null;
         if (request.Url.AbsolutePath == "/games/resource.php" && request.QueryString["type"] == "video" && records.Count > 0)
@@ -64,5 +66,6 @@ public static class VideoServer
         byte[] bytes = Encoding.UTF8.GetBytes(body ?? "Not found");
         context.Response.OutputStream.Write(bytes);
         context.Response.Close();
+        return true;
     }
 }
