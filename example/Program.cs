@@ -20,6 +20,7 @@ public static class Program
 
         Console.WriteLine("== Later scene ==");
         LaterScene(loader.gameObject);
+        // ShowVideos.Start runs on the first frame; a second lets its impression reach the server.
         RunUntil(() => false, 1);
         Shown(loader.videoPlayer, loader.name, loader.videoDisplay);
 
