@@ -45,7 +45,7 @@ namespace UnityEngine
 
     public class Object
     {
-        /// Nothing is ever unloaded here, so every object is kept already.
+        /// No scene is loaded here, so every object is kept already.
         public static void DontDestroyOnLoad(Object target)
         {
         }
