@@ -13,7 +13,7 @@ public static class Program
     {
         Console.WriteLine("== First scene ==");
         LoadAllURL loader = FirstScene();
-        if (Shown(loader.videoPlayer, loader.name, loader.videoDisplay))
+        if (Shown(() => loader.videoPlayer, loader.name, loader.videoDisplay))
         {
             loader.CheckStore();
         }
@@ -22,13 +22,12 @@ public static class Program
         LaterScene(loader.gameObject);
         // ShowVideos.Start runs on the first frame; a second lets its impression reach the server.
         RunUntil(() => false, 1);
-        Shown(loader.videoPlayer, loader.name, loader.videoDisplay);
+        Shown(() => loader.videoPlayer, loader.name, loader.videoDisplay);
 
         Console.WriteLine("== Interstitial ==");
         VideoInterstitialImplementation interstitial = Interstitial();
         interstitial.ShowVideo();
-        RunUntil(() => interstitial.gameObject.GetComponent<VideoPlayer>()?.isPlaying == true);
-        if (Shown(interstitial.gameObject.GetComponent<VideoPlayer>(), interstitial.text, interstitial.videoDisplay))
+        if (Shown(() => interstitial.gameObject.GetComponent<VideoPlayer>(), interstitial.text, interstitial.videoDisplay))
         {
             Console.WriteLine("Frame active: " + Frame(interstitial).activeSelf);
             interstitial.CheckStore();
@@ -90,13 +89,15 @@ public static class Program
         return true;
     }
 
-    private static bool Shown(VideoPlayer player, Text name, RawImage display)
+    /// Waits for the player, which ShowVideo adds only once its fetch is in, to play, then prints what is shown.
+    private static bool Shown(Func<VideoPlayer> findPlayer, Text name, RawImage display)
     {
-        if (player == null || !RunUntil(() => player.isPlaying))
+        if (!RunUntil(() => findPlayer()?.isPlaying == true))
         {
             Console.WriteLine("Nothing played");
             return false;
         }
+        VideoPlayer player = findPlayer();
         Console.WriteLine("Shown: " + name.text + ", playing " + player.url + ", RawImage shows the video: " + (display.texture == player.texture));
         return true;
     }
