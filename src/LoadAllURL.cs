@@ -70,7 +70,7 @@ public class LoadAllURL : MonoBehaviour {
         id_URL = "https://www.videoserver.example/games/resource.php?type=video&select=first";
         fe_URL = "https://www.videoserver.example/games/resource.php?type=video&select=last";
         // The length of this array sets both the size of JSONdata and the count PrepareVideos
-        // waits for. With two URLs, playback starts after two successful fetches.
+        // waits for. With two URLs, playback starts once both fetches have answered.
         URLs = new string[] { id_URL, fe_URL };
 
         // Populate the array --> testing
@@ -104,8 +104,8 @@ public class LoadAllURL : MonoBehaviour {
     }
 
     /// <summary>
-    /// The two requests run concurrently. A network or HTTP error is only logged, leaving its slot
-    /// in JSONdata null and the counter unchanged.
+    /// The two requests run concurrently. A network or HTTP error is logged and counted, leaving its slot
+    /// in JSONdata null.
     /// </summary>
     IEnumerator MakeVideoRequest(UnityWebRequest request)
     {
@@ -114,6 +114,7 @@ public class LoadAllURL : MonoBehaviour {
         if (request.isNetworkError || request.isHttpError)
         {
             Debug.Log(request.error);
+            URLRequestCounter++;
         }
         else
         {
@@ -172,16 +173,23 @@ public class LoadAllURL : MonoBehaviour {
 
     IEnumerator PrepareVideos()
     {
-        // Only successful responses advance URLRequestCounter, so this loop holds the coroutine,
-        // one frame per pass, until every URL in URLs has returned a parsed resource.
+        // Every answer, failed or not, advances URLRequestCounter, so this loop holds the coroutine,
+        // one frame per pass, until every URL in URLs has answered.
         while (URLRequestCounter < URLs.Length)
         {
             Debug.Log("No elements...");
             yield return null;
         }
 
+        // Only the resources that came can play; with none, nothing does
+        VideoResource[] fetched = Array.FindAll(JSONdata, resource => resource != null);
+        if (fetched.Length == 0)
+        {
+            yield break;
+        }
+
         // Grab a random video
-        randomVideo = JSONdata.RandomItem();
+        randomVideo = fetched.RandomItem();
 
         // Grab the game object's video player and call Play
         videoPlayer = gameObject.GetComponent<VideoPlayer>();

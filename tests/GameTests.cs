@@ -45,6 +45,16 @@ public class GameTests : IDisposable
     }
 
     [Fact]
+    public void LoadAllURLPlaysTheRecordThatCameWhenTheOtherFetchFails()
+    {
+        Serve("[" + Record("first") + ",null]");
+        LoadAllURL loader = Program.FirstScene();
+
+        Assert.True(Program.RunUntil(() => Lines("IMPRESSION").Length == 1));
+        Assert.Equal("first", loader.name.text);
+    }
+
+    [Fact]
     public void ShowVideosPlaysTheKeptLoaderAgain()
     {
         LoadAllURL loader = Program.FirstScene();
@@ -80,11 +90,16 @@ public class GameTests : IDisposable
 
         interstitial.ShowVideo();
 
+        // LoadAllURL's two fetches and the interstitial's one.
+        Assert.True(Program.RunUntil(() => Lines("HTTP/1.1 404").Length == 3));
         Assert.False(Program.RunUntil(() => loader.videoPlayer.isPlaying || Output().Contains("IMPRESSION"), 1));
-        Assert.Contains("404", Output());
         Assert.Null(loader.name.text);
         Assert.Null(interstitial.gameObject.GetComponent<VideoPlayer>());
         Assert.False(Program.Frame(interstitial).activeSelf);
+        // LoadAllURL no longer waits, so nothing more is logged.
+        string logged = Output();
+        Program.RunUntil(() => false, 0.1);
+        Assert.Equal(logged, Output());
     }
 
     [Theory]

@@ -1,5 +1,5 @@
 // Stand-in for the video server and the ad tracker: serves video records from a JSON file and prints each
-// reported hit. Usage: Server PORT RECORDS.json (listens on 127.0.0.1).
+// reported hit; a null record is not found. Usage: Server PORT RECORDS.json (listens on 127.0.0.1).
 using System;
 using System.IO;
 using System.Net;
@@ -50,9 +50,9 @@ public static class VideoServer
         {
             body = request.QueryString["select"] switch
             {
-                "first" => records[0].ToJsonString(),
-                "last" => records[records.Count - 1].ToJsonString(),
-                "random" => records[Random.Shared.Next(records.Count)].ToJsonString(),
+                "first" => records[0]?.ToJsonString(),
+                "last" => records[records.Count - 1]?.ToJsonString(),
+                "random" => records[Random.Shared.Next(records.Count)]?.ToJsonString(),
                 _ => null
             };
         }
