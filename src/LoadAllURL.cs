@@ -21,6 +21,9 @@ public class LoadAllURL : MonoBehaviour {
     /// Check if the video is prepared
     private bool isPrepared;
 
+    /// Whether PrepareVideos is running, so that a second PopulateGameObject doesn't start another
+    private bool isPopulating;
+
     /// Video type
     private VideoResource video;
 
@@ -167,6 +170,13 @@ public class LoadAllURL : MonoBehaviour {
     {
         Debug.Log("Starting to populate...");
 
+        // ShowVideos may call this while Awake's PrepareVideos still runs; one is enough
+        if (isPopulating)
+        {
+            return;
+        }
+        isPopulating = true;
+
         // Fetch the video instance and display it on canvas
         StartCoroutine(PrepareVideos());
     }
@@ -185,6 +195,7 @@ public class LoadAllURL : MonoBehaviour {
         VideoResource[] fetched = Array.FindAll(JSONdata, resource => resource != null);
         if (fetched.Length == 0)
         {
+            isPopulating = false;
             yield break;
         }
 
@@ -231,6 +242,7 @@ public class LoadAllURL : MonoBehaviour {
             UnityWebRequest u_req = UnityWebRequest.Get(impressionURL);
             StartCoroutine(MakeImpressionRequest(u_req));
         }
+        isPopulating = false;
     }
 	
     public void CheckStore()

@@ -58,7 +58,10 @@ public class GameTests : IDisposable
     public void ShowVideosPlaysTheKeptLoaderAgain()
     {
         LoadAllURL loader = Program.FirstScene();
+        // A ShowVideos in the same scene starts while Awake's population still waits: still one video.
+        Program.LaterScene(loader.gameObject);
         Assert.True(Program.RunUntil(() => Lines("IMPRESSION").Length == 1));
+        Assert.False(Program.RunUntil(() => Lines("IMPRESSION").Length > 1, 1));
 
         Program.LaterScene(loader.gameObject);
 
