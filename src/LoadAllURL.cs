@@ -139,6 +139,7 @@ public class LoadAllURL : MonoBehaviour {
             // Increment request counter
             URLRequestCounter++;
         }
+        request.Dispose();
     }
 
     IEnumerator MakeImpressionRequest(UnityWebRequest request)
@@ -154,6 +155,7 @@ public class LoadAllURL : MonoBehaviour {
             // Just write to console to make sure quickly
             Debug.Log(request.downloadHandler.text);
         }
+        request.Dispose();
     }
 
     /// <summary>

@@ -81,6 +81,7 @@ public class VideoInterstitialImplementation : MonoBehaviour
             Debug.Log(request.downloadHandler.text);
 
         }
+        request.Dispose();
     }
 
     IEnumerator MakeVideoRequest(UnityWebRequest request)
@@ -100,6 +101,7 @@ public class VideoInterstitialImplementation : MonoBehaviour
             Debug.Log(video.GetResourceUrl());
             videoIsLoaded = true;
         }
+        request.Dispose();
     }
 
     public void CheckStore()

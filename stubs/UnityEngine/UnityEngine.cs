@@ -306,6 +306,12 @@ namespace UnityEngine.Networking
             return new UnityWebRequest { url = string.IsNullOrEmpty(webBase) ? uri : webBase.TrimEnd('/') + new Uri(uri).PathAndQuery };
         }
 
+        /// Drops the answer, as the engine releases its buffers.
+        public void Dispose()
+        {
+            downloadHandler = null;
+        }
+
         public AsyncOperation SendWebRequest()
         {
             return new AsyncOperation(Task.Run(Send));
