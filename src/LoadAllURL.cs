@@ -8,8 +8,8 @@ using UnityEngine.Video;
 
 public class LoadAllURL : MonoBehaviour {
     /// Strings for the video resource URLs
-    private string id_URL;
-    private string fe_URL; //url ".../last"
+    private string firstURL;
+    private string lastURL; //url ".../last"
     private string[] URLs;
 
     /// Request counter
@@ -70,11 +70,11 @@ public class LoadAllURL : MonoBehaviour {
         DontDestroyOnLoad(this);
 
         // URLs for the videos
-        id_URL = "https://www.videoserver.example/games/resource.php?type=video&select=first";
-        fe_URL = "https://www.videoserver.example/games/resource.php?type=video&select=last";
+        firstURL = "https://www.videoserver.example/games/resource.php?type=video&select=first";
+        lastURL = "https://www.videoserver.example/games/resource.php?type=video&select=last";
         // The length of this array sets both the size of JSONdata and the count PrepareVideos
         // waits for. With two URLs, playback starts once both fetches have answered.
-        URLs = new string[] { id_URL, fe_URL };
+        URLs = new string[] { firstURL, lastURL };
 
         // Populate the array --> testing
         JSONdata = new VideoResource[URLs.Length];
