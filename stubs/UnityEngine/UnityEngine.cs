@@ -102,9 +102,9 @@ namespace UnityEngine
         }
 
         /// A direct child by name, or null.
-        public Transform Find(string n)
+        public Transform Find(string name)
         {
-            return children.Find(child => child.gameObject.name == n);
+            return children.Find(child => child.gameObject.name == name);
         }
     }
 
